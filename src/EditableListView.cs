@@ -149,12 +149,7 @@ namespace Sops
 
     protected void SetIndentation(ListViewItem item, int indent)
     {
-      LV_ITEM lvi = new LV_ITEM();
-
-      lvi.iItem = item.Index;
-      lvi.iIndent = indent;
-      lvi.mask = ListViewItemFlags.INDENT;
-      SendMessage(Handle, (int)ListViewMessages.SETITEM, 0, ref lvi);
+      item.IndentCount = indent;
     }
 
     protected virtual bool HasCheckBox(ListViewItem item)

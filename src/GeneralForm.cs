@@ -66,6 +66,7 @@ namespace Sops
 
                 // Search
                 nudSearchCount.Value = optimization.SearchCount;
+                nudSearchSeed.Value = optimization.SearchSeed;
                 cbOptimizerType.SelectedIndex = (int)optimization.OptimizerType;
                 nudMaxIterationCount.Value = (decimal)optimization.MaxIterationCount;
 

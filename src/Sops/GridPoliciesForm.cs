@@ -375,7 +375,7 @@ namespace Sops
 			if (startDimIdx >= policy.Variables.Count)
 				return 1;
 
-			Optimize.ISopsGridPolicyVariable var = policy.Variables[startDimIdx+1];
+			Optimize.ISopsGridPolicyVariable var = policy.Variables[startDimIdx];
 
 			// Skip variables with 0 grid points
 			if (var.GridPointCount == 0)

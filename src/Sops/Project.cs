@@ -23,6 +23,13 @@ namespace Sops
 		public event OnChangedEventHandler OnChanged;
 
 		CSopsOptimization	m_Optimization;
+
+		public Project(string fileName, bool initNew)
+		{
+			m_Optimization = CreateSopsOptimization(fileName, initNew);
+			m_Optimization.OnChanged += new SopsChangedEventHandler(Optimization_OnChanged);
+		}
+
 		/// <summary>
 		/// Saves the project.
 		/// </summary>

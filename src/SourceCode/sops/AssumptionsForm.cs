@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Sops.Optimize;
+using Optimize;
 
 namespace Sops
 {
@@ -22,7 +22,7 @@ namespace Sops
 					TreeNode node = new TreeNode(child.Name,imageIdx,imageIdx);
 					node.Tag = child;
 					AddCandidates(node,child);
-					if(child.VariableType != SopsCandidateType.sctFixed || node.Nodes.Count>0)
+					if(child.VariableType != SopsCandidateType.None || node.Nodes.Count>0)
 						Nodes.Add(node);
 				}
 			}
@@ -45,7 +45,7 @@ namespace Sops
 					TreeNode childNode = new TreeNode(child.Name,imageIdx,imageIdx);
 					childNode.Tag = child;
 					AddCandidates(childNode,child);
-					if(child.VariableType != SopsCandidateType.sctFixed || childNode.Nodes.Count>0)
+					if(child.VariableType != SopsCandidateType.None || childNode.Nodes.Count>0)
 						node.Nodes.Add(childNode);
 				}
 			}
@@ -213,6 +213,7 @@ namespace Sops
 			// lvAssumptions
 			// 
 			this.lvAssumptions.CheckBoxes = true;
+			this.lvAssumptions.ContextMenu = this.cmAssumption;
 			this.lvAssumptions.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
 																							 this.chName,
 																							 this.chValue,
@@ -348,7 +349,7 @@ namespace Sops
 		private void tvCandidates_DoubleClick(object sender, System.EventArgs e)
 		{
 			TreeNode node = this.tvCandidates.GetNodeAt(tvCandidates.PointToClient(System.Windows.Forms.Control.MousePosition));
-			if(node!=null && node.IsSelected && ((ISopsCandidate)node.Tag).VariableType!=SopsCandidateType.sctFixed)
+			if(node!=null && node.IsSelected && ((ISopsCandidate)node.Tag).VariableType!=SopsCandidateType.None)
 			{
 				bool bFound=false;
 				foreach(ListViewItem item in this.lvAssumptions.Items)
@@ -485,7 +486,7 @@ namespace Sops
 				}
 				else if(e.Column == 2 && 
 					(e.Item as AssumptionItem)!=null && 
-					((e.Item as AssumptionItem).Candidate.VariableType != SopsCandidateType.sctDependant) )
+					((e.Item as AssumptionItem).Candidate.VariableType != SopsCandidateType.Auxiliary) )
 				{
 					e.EditorType = EditableListView.EditorType.ComboBox;
 				}

@@ -255,6 +255,12 @@ namespace Sops
 			UpdateSearchList();
 			UpdatePolicyList();
 
+			if (Project != null)
+			{
+				Project.Optimization.OnProgress += new SopsProgressEventHandler(OnProgress);
+				Project.Optimization.OnCompleted += new SopsCompletedEventHandler(OnCompleted);
+			}
+
 			if (cbSearch.Items.Count > 0)
 			{
 				gbResults.Text = Resource.GetString("Results");
