@@ -149,7 +149,9 @@ namespace Sops
 
     protected void SetIndentation(ListViewItem item, int indent)
     {
+      BeginUpdate();
       item.IndentCount = indent;
+      EndUpdate();
     }
 
     protected virtual bool HasCheckBox(ListViewItem item)

@@ -71,12 +71,13 @@ namespace PsPopups
 		class PopupForm : Form
 		{
 			Control m_Editor;
+			ListView m_ListView;
 			PsPopupResultType m_Result = PsPopupResultType.ptpCanceled;
 			public Func<bool> Accepting;
 
 			public PopupForm(int hwnd, int row, int column, Control editor, int listRows)
 			{
-				ListView listView = (ListView)Control.FromHandle(new IntPtr(hwnd));
+				ListView listView = m_ListView = (ListView)Control.FromHandle(new IntPtr(hwnd));
 				Rectangle bounds = listView.Items[row].SubItems[column].Bounds;
 				if (column == 0 && listView.Columns.Count > 0)
 					bounds.Width = listView.Columns[0].Width;
@@ -90,13 +91,14 @@ namespace PsPopups
 				ClientSize = new Size(Math.Max(bounds.Width, 40),
 					listRows > 0 ? (listRows + 1) * (Font.Height + 2) : m_Editor.PreferredSize.Height);
 				Controls.Add(m_Editor);
-				Owner = listView.FindForm();
+				Owner = (Form)listView.TopLevelControl;
 			}
 
 			public PsPopupResultType Run()
 			{
 				ShowDialog(Owner);
 				Dispose();
+				m_ListView.Focus();
 				return m_Result;
 			}
 

@@ -285,7 +285,7 @@ namespace Sops
 			this.tabPages.Location = new System.Drawing.Point(0, 0);
 			this.tabPages.Name = "tabPages";
 			this.tabPages.SelectedIndex = 0;
-			this.tabPages.Size = new System.Drawing.Size(760, 520);
+			this.tabPages.Size = new System.Drawing.Size(900, 560);
 			this.tabPages.TabIndex = 0;
 			// 
 			// ilCandidates
@@ -309,7 +309,7 @@ namespace Sops
 			// MainForm
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
-			this.ClientSize = new System.Drawing.Size(760, 520);
+			this.ClientSize = new System.Drawing.Size(900, 560);
 			this.Controls.Add(this.tabPages);
 			this.Menu = this.mainMenu;
 			this.Name = "MainForm";

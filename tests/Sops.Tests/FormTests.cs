@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Optimize;
+using Sops;
+using Xunit;
+
+static class FormHelpers
+{
+	public static T Field<T>(object form, string name)
+	{
+		return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+	}
+
+	public static object Call(object form, string name, params object[] args)
+	{
+		return form.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
+	}
+
+	public static T Page<T>(MainForm main) where T : PropertyForm
+	{
+		return Field<PropertyForm[]>(main, "m_Pages").OfType<T>().Single();
+	}
+
+	public static string Error(PropertyForm page, Control control)
+	{
+		return Field<ErrorProvider>(page, "errorProvider").GetError(control);
+	}
+
+	public static MainForm Open(CSopsOptimizationClass o)
+	{
+		string path = Path.GetTempFileName();
+		o.Save(path);
+		MainForm main = new MainForm(path);
+		main.CreateControl();
+		return main;
+	}
+}
+
+public class MainFormTests
+{
+	[Fact]
+	public void OpenedProjectFillsEveryPageAndTheTitleFollowsChanges()
+	{
+		CSopsOptimizationClass o = Helpers.New("stock.mdl");
+		o.SearchSeed = 42;
+		MainForm main = FormHelpers.Open(o);
+		Assert.Equal("Sops - " + Path.GetFileName(o.Path), main.Text);
+		GeneralForm general = FormHelpers.Page<GeneralForm>(main);
+		Assert.True(general.Enabled);
+		Assert.Equal("20", FormHelpers.Field<TextBox>(general, "tbTimeHorizon").Text);
+		Assert.Equal("Time hori&zon (week):", FormHelpers.Field<Label>(general, "lblTimeHorizon").Text);
+		Assert.Equal(42, FormHelpers.Field<NumericUpDown>(general, "nudSearchSeed").Value);
+		Assert.Equal(5, FormHelpers.Field<TreeView>(FormHelpers.Page<CriteriaForm>(main), "tvCandidates").Nodes.Count);
+		Assert.Equal(1, FormHelpers.Field<TreeView>(FormHelpers.Page<GridPoliciesForm>(main), "tvPolicies").Nodes.Count);
+
+		main.Project.Optimization.SearchCount = 4;
+		Assert.EndsWith(" *", main.Text);
+		main.NewProject(Helpers.ModelPath("profit.mdl"));
+		Assert.Equal("Sops - Untitled", main.Text);
+		Assert.Equal("10", FormHelpers.Field<TextBox>(general, "tbTimeHorizon").Text);
+	}
+}
+
+public class GeneralFormTests
+{
+	[Fact]
+	public void FieldsKeepValidInputAndRefuseTheRest()
+	{
+		MainForm main = FormHelpers.Open(Helpers.New("profit.mdl"));
+		GeneralForm general = FormHelpers.Page<GeneralForm>(main);
+		ISopsOptimizee z = main.Project.Optimization.Optimizee;
+
+		TextBox horizon = FormHelpers.Field<TextBox>(general, "tbTimeHorizon");
+		horizon.Text = "abc";
+		FormHelpers.Call(general, "tbTimeHorizon_Leave", horizon, EventArgs.Empty);
+		Assert.NotEqual("", FormHelpers.Error(general, horizon));
+		Assert.Equal(10, z.TimeHorizon);
+		horizon.Text = "12.5";
+		FormHelpers.Call(general, "tbTimeHorizon_Leave", horizon, EventArgs.Empty);
+		Assert.Equal("", FormHelpers.Error(general, horizon));
+		Assert.Equal(12.5, z.TimeHorizon);
+
+		NumericUpDown count = FormHelpers.Field<NumericUpDown>(general, "nudSearchCount");
+		count.Text = "500";
+		FormHelpers.Call(general, "nudSearchCount_Leave", count, EventArgs.Empty);
+		Assert.NotEqual("", FormHelpers.Error(general, count));
+		Assert.Equal(1u, main.Project.Optimization.SearchCount);
+
+		FormHelpers.Field<RadioButton>(general, "rbLatinHypercube").Checked = true;
+		Assert.Equal(SopsRandomNumberGeneratorType.LHC, z.RandomType);
+		FormHelpers.Field<ComboBox>(general, "cbOptimizerType").SelectedIndex = 1;
+		Assert.Equal(SopsOptimizerType.Eclectic, main.Project.Optimization.OptimizerType);
+	}
+
+	[Fact]
+	public void EclecticDialogRefusesSharesOverAHundredPercent()
+	{
+		EclicticOptimizerSettings settings = new EclicticOptimizerSettings();
+		EclicticSettingsForm form = new EclicticSettingsForm(settings);
+		NumericUpDown same = FormHelpers.Field<NumericUpDown>(form, "nudSame");
+		same.Text = "60";
+		FormHelpers.Call(form, "nudSame_Leave", same, EventArgs.Empty);
+		Assert.Equal(0.6, settings.SamePart);
+		Assert.Equal("0", FormHelpers.Field<Label>(form, "lblCrossovers").Text);
+		Assert.NotEqual("", FormHelpers.Error(form, FormHelpers.Field<Label>(form, "lblCrossovers")));
+		Assert.False((bool)FormHelpers.Call(form, "ValidateSettings"));
+
+		same.Text = "30";
+		FormHelpers.Call(form, "nudSame_Leave", same, EventArgs.Empty);
+		Assert.Equal("10", FormHelpers.Field<Label>(form, "lblCrossovers").Text);
+		Assert.True((bool)FormHelpers.Call(form, "ValidateSettings"));
+	}
+}
