@@ -18,13 +18,16 @@ namespace Optimize
 		Thread m_Thread;
 		ManualResetEvent m_Running = new ManualResetEvent(true);
 		volatile bool m_Stop;
+		volatile bool m_Busy;
 		SynchronizationContext m_Context;
 		uint m_CalcCount;
 
 		public void Start()
 		{
-			if (m_Thread != null && m_Thread.IsAlive)
+			if (m_Busy)
 				throw new InvalidOperationException("The optimization is running.");
+			if (m_Thread != null)
+				m_Thread.Join();
 			if (m_Optimizee.Criteria == null)
 				throw new InvalidOperationException("No criterion is chosen.");
 			Evaluator evaluator = new Evaluator(this, m_Optimizee);
@@ -45,6 +48,7 @@ namespace Optimize
 
 			m_Context = SynchronizationContext.Current;
 			m_Stop = false;
+			m_Busy = true;
 			m_Running.Set();
 			m_Thread = new Thread(new ParameterizedThreadStart(Run));
 			m_Thread.IsBackground = true;
@@ -107,6 +111,7 @@ namespace Optimize
 					double[] best = x;
 					double criterion = fx;
 					uint calcCount = m_CalcCount;
+					m_Busy = k + 1 < m_SearchCount;
 					Raise(delegate
 					{
 						StoreResult(best, criterion);
@@ -117,6 +122,7 @@ namespace Optimize
 			}
 			catch (StopException)
 			{
+				m_Busy = false;
 			}
 		}
 
