@@ -21,9 +21,9 @@ namespace Sops
 		private System.Windows.Forms.MenuItem miExit;
 		private System.Windows.Forms.TabControl tabPages;
 		private System.Windows.Forms.ImageList ilCandidates;
-		private System.Windows.Forms.OpenFileDialog dlgOpenModel;
-		private System.Windows.Forms.OpenFileDialog dlgOpenProject;
-		private System.Windows.Forms.SaveFileDialog dlgSaveProject;
+
+		const string ModelFilter = "Model files (*.mdl)|*.mdl|All files (*.*)|*.*";
+		const string ProjectFilter = "SOPS projects (*.sops)|*.sops|All files (*.*)|*.*";
 
 		Project m_Project;
 		PropertyForm[] m_Pages;
@@ -141,9 +141,9 @@ namespace Sops
 			string path = m_Project.Path;
 			if (askPath || path == "")
 			{
-				if (dlgSaveProject.ShowDialog(this) != DialogResult.OK)
+				path = AskFileName(new SaveFileDialog(), ProjectFilter);
+				if (path == null)
 					return false;
-				path = dlgSaveProject.FileName;
 			}
 			try
 			{
@@ -164,16 +164,30 @@ namespace Sops
 			UpdateTitle();
 		}
 
+		/// <summary>
+		/// The file that the user picks in dialog, or null.
+		/// </summary>
+		string AskFileName(FileDialog dialog, string filter)
+		{
+			using (dialog)
+			{
+				dialog.Filter = filter;
+				return dialog.ShowDialog(this) == DialogResult.OK ? dialog.FileName : null;
+			}
+		}
+
 		private void miNew_Click(object sender, EventArgs e)
 		{
-			if (SaveChangesIfWanted() && dlgOpenModel.ShowDialog(this) == DialogResult.OK)
-				NewProject(dlgOpenModel.FileName);
+			string path = SaveChangesIfWanted() ? AskFileName(new OpenFileDialog(), ModelFilter) : null;
+			if (path != null)
+				NewProject(path);
 		}
 
 		private void miOpen_Click(object sender, EventArgs e)
 		{
-			if (SaveChangesIfWanted() && dlgOpenProject.ShowDialog(this) == DialogResult.OK)
-				OpenProject(dlgOpenProject.FileName);
+			string path = SaveChangesIfWanted() ? AskFileName(new OpenFileDialog(), ProjectFilter) : null;
+			if (path != null)
+				OpenProject(path);
 		}
 
 		private void miSave_Click(object sender, EventArgs e)
@@ -218,9 +232,6 @@ namespace Sops
 			this.miExit = new System.Windows.Forms.MenuItem();
 			this.tabPages = new System.Windows.Forms.TabControl();
 			this.ilCandidates = new System.Windows.Forms.ImageList();
-			this.dlgOpenModel = new System.Windows.Forms.OpenFileDialog();
-			this.dlgOpenProject = new System.Windows.Forms.OpenFileDialog();
-			this.dlgSaveProject = new System.Windows.Forms.SaveFileDialog();
 			this.SuspendLayout();
 			// 
 			// mainMenu
@@ -291,20 +302,6 @@ namespace Sops
 			// ilCandidates
 			// 
 			this.ilCandidates.ImageSize = new System.Drawing.Size(16, 16);
-			// 
-			// dlgOpenModel
-			// 
-			this.dlgOpenModel.Filter = "Model files (*.mdl)|*.mdl|All files (*.*)|*.*";
-			this.dlgOpenModel.Title = "New Project from Model";
-			// 
-			// dlgOpenProject
-			// 
-			this.dlgOpenProject.Filter = "SOPS projects (*.sops)|*.sops|All files (*.*)|*.*";
-			// 
-			// dlgSaveProject
-			// 
-			this.dlgSaveProject.DefaultExt = "sops";
-			this.dlgSaveProject.Filter = "SOPS projects (*.sops)|*.sops|All files (*.*)|*.*";
 			// 
 			// MainForm
 			// 

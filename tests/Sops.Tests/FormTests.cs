@@ -19,9 +19,14 @@ static class FormHelpers
 		return form.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
 	}
 
+	/// <summary>The page of type T, on its shown tab.</summary>
 	public static T Page<T>(MainForm main) where T : PropertyForm
 	{
-		return Field<PropertyForm[]>(main, "m_Pages").OfType<T>().Single();
+		T page = Field<PropertyForm[]>(main, "m_Pages").OfType<T>().Single();
+		TabPage tab = (TabPage)page.Parent;
+		((TabControl)tab.Parent).SelectedTab = tab;
+		Application.DoEvents();
+		return page;
 	}
 
 	public static string Error(PropertyForm page, Control control)
@@ -34,7 +39,8 @@ static class FormHelpers
 		string path = Path.GetTempFileName();
 		o.Save(path);
 		MainForm main = new MainForm(path);
-		main.CreateControl();
+		main.Show();
+		Application.DoEvents();
 		return main;
 	}
 }

@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Threading;
 using Optimize;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 static class Helpers
 {
