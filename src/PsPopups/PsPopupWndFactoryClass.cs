@@ -88,7 +88,11 @@ namespace PsPopups
 				ShowInTaskbar = false;
 				StartPosition = FormStartPosition.Manual;
 				Location = listView.PointToScreen(bounds.Location);
-				ClientSize = new Size(Math.Max(bounds.Width, 40),
+				int width = Math.Max(bounds.Width, 40);
+				if (editor is ListBox)
+					foreach (object item in ((ListBox)editor).Items)
+						width = Math.Max(width, TextRenderer.MeasureText(item.ToString(), editor.Font).Width + 8);
+				ClientSize = new Size(width,
 					listRows > 0 ? (listRows + 1) * (Font.Height + 2) : m_Editor.PreferredSize.Height);
 				Controls.Add(m_Editor);
 				Owner = (Form)listView.TopLevelControl;
