@@ -483,7 +483,7 @@ namespace Sops
             // 
             this.pbOptimizerSettings.Location = new System.Drawing.Point(8, 60);
             this.pbOptimizerSettings.Name = "pbOptimizerSettings";
-            this.pbOptimizerSettings.Size = new System.Drawing.Size(120, 20);
+            this.pbOptimizerSettings.Size = new System.Drawing.Size(120, 23);
             this.pbOptimizerSettings.TabIndex = 4;
             this.pbOptimizerSettings.Text = "Settings...";
             this.pbOptimizerSettings.Click += new System.EventHandler(this.pbOptimizerSettings_Click);
