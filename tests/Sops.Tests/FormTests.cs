@@ -48,6 +48,28 @@ static class FormHelpers
 public class MainFormTests
 {
 	[Fact]
+	public void TwoArgumentsAreRefusedWithExitCodeOne()
+	{
+		// The message box runs its own loop: a timer on this thread closes it
+		Timer timer = new Timer();
+		bool shown = false;
+		timer.Interval = 200;
+		timer.Tick += delegate
+		{
+			foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().DeclaringType == typeof(MessageBox)).ToArray())
+			{
+				shown = true;
+				form.Close();
+			}
+		};
+		timer.Start();
+		MethodInfo main = typeof(ApplicationEntry).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+		Assert.Equal(1, main.Invoke(null, new object[] { new string[] { "a.sops", "b.sops" } }));
+		timer.Stop();
+		Assert.True(shown);
+	}
+
+	[Fact]
 	public void OpenedProjectFillsEveryPageAndTheTitleFollowsChanges()
 	{
 		CSopsOptimizationClass o = Helpers.New("stock.mdl");

@@ -105,6 +105,22 @@ public class PolicyPageTests
 
 public class OptimizationPageTests
 {
+	class QueueContext : SynchronizationContext
+	{
+		Queue m_Posted = Queue.Synchronized(new Queue());
+
+		public override void Post(SendOrPostCallback d, object state)
+		{
+			m_Posted.Enqueue((Action)(() => d(state)));
+		}
+
+		public void RunPosted()
+		{
+			while (m_Posted.Count > 0)
+				((Action)m_Posted.Dequeue())();
+		}
+	}
+
 	[Fact]
 	public void RunFillsTheResultsBestFirstWithAverageAndSelection()
 	{
@@ -114,15 +130,16 @@ public class OptimizationPageTests
 		o.Optimizee.CustomPolicies.Cast<ISopsCustomPolicy>().Single().Parameters.Cast<ISopsCustomPolicyParameter>().Single().Sigma = 1;
 		MainForm main = FormHelpers.Open(o);
 		OptimizationForm page = FormHelpers.Page<OptimizationForm>(main);
-		// The events come through the UI thread's context, as under Application.Run
+		// The events come through this thread's context, as under Application.Run
 		SynchronizationContext previous = SynchronizationContext.Current;
-		SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+		QueueContext context = new QueueContext();
+		SynchronizationContext.SetSynchronizationContext(context);
 		Assert.True((bool)FormHelpers.Call(page, "StartOptimization"));
 		DateTime end = DateTime.Now.AddSeconds(30);
 		while (FormHelpers.Field<OptimizationForm.OptimizationStatus>(page, "m_OptimizationStatus") != OptimizationForm.OptimizationStatus.Stopped
 			&& DateTime.Now < end)
 		{
-			Application.DoEvents();
+			context.RunPosted();
 			Thread.Sleep(10);
 		}
 		SynchronizationContext.SetSynchronizationContext(previous);
