@@ -83,7 +83,8 @@ namespace PsPopups
 					bounds.Width = listView.Columns[0].Width;
 				m_Editor = editor;
 				m_Editor.Dock = DockStyle.Fill;
-				m_Editor.KeyDown += new KeyEventHandler(Editor_KeyDown);
+				if (editor is TextBox)
+					m_Editor.KeyDown += new KeyEventHandler(TextBox_KeyDown);
 				FormBorderStyle = FormBorderStyle.None;
 				ShowInTaskbar = false;
 				StartPosition = FormStartPosition.Manual;
@@ -134,10 +135,9 @@ namespace PsPopups
 				return base.ProcessDialogKey(keyData);
 			}
 
-			void Editor_KeyDown(object sender, KeyEventArgs e)
+			// In a list, Up and Down choose an item; in a text box they move to another row
+			void TextBox_KeyDown(object sender, KeyEventArgs e)
 			{
-				if (m_Editor is ListBox)
-					return;
 				if (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down)
 				{
 					e.Handled = true;
