@@ -46,11 +46,11 @@ namespace Sops
 			nudParentCount.Value = m_Settings.ParentCount;
 			chkAutoParentCount.Checked = m_Settings.AutomaticParentCount;
 			nudParentCount.Enabled = ! m_Settings.AutomaticParentCount;
-			nudSame.Value = (int) (m_Settings.SamePart * 100);
-			nudExtrapolations.Value = (int) (m_Settings.ExtPart * 100);
-			nudCombinations.Value = (int) (m_Settings.CombPart * 100);
-			nudBestv.Value = (int) (m_Settings.BestvPart * 100);
-			nudPCross.Value = (int) (m_Settings.PCross * 100);
+			nudSame.Value = (int) Math.Round (m_Settings.SamePart * 100);
+			nudExtrapolations.Value = (int) Math.Round (m_Settings.ExtPart * 100);
+			nudCombinations.Value = (int) Math.Round (m_Settings.CombPart * 100);
+			nudBestv.Value = (int) Math.Round (m_Settings.BestvPart * 100);
+			nudPCross.Value = (int) Math.Round (m_Settings.PCross * 100);
 			UpdateCrossovers ();
 		}
 
@@ -407,7 +407,7 @@ namespace Sops
 		private bool ValidateSettings ()
 		{
 			errorProvider.SetError (groupIndividualDistribution, "");
-			if (1 >= m_Settings.CombPart + m_Settings.BestvPart + m_Settings.ExtPart + m_Settings.SamePart)
+			if (100 >= Math.Round ((m_Settings.CombPart + m_Settings.BestvPart + m_Settings.ExtPart + m_Settings.SamePart) * 100))
 				return true;
 			errorProvider.SetError (groupIndividualDistribution, Resource.GetString ("PercentagesTooBig"));
 			return false;

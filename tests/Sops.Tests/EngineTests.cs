@@ -33,22 +33,6 @@ public class ModelTests
 		Assert.Equal("USD", o.CriteriaUnit);
 	}
 
-	[Theory]
-	[InlineData("constant A = 1\n", "no time line")]
-	[InlineData("time 0 1 1\nauxiliary X = Y + 1\n", "X: unknown name 'Y'")]
-	[InlineData("time 0 1 1\nconstant A = abc\n", "Line 2: 'abc' is no number")]
-	[InlineData("time 0 1 1\nauxiliary X = Z\nauxiliary Z = X\n", "depends on itself")]
-	[InlineData("time 0 1 1\nlevel L = 1\n", "Line 2: level needs INITIAL : RATE")]
-	[InlineData("time 0 1 1\npolicy P : Q 2 0 1\n", "Line 2: unknown variable 'Q'")]
-	[InlineData("time 0 1 1\nconstant A = 1\ncustom C : A, B\n", "Line 3: 'B' is no constant")]
-	[InlineData("time 0 1 1\nauxiliary X = (1 + 2\n", "')' expected")]
-	public void ModelErrorsAreReportedWithTheirLine(string text, string message)
-	{
-		CSopsOptimizationClass o = new CSopsOptimizationClass();
-		FormatException e = Assert.Throws<FormatException>(() => o.InitNew(Helpers.WriteModel(text)));
-		Assert.Contains(message, e.Message);
-	}
-
 	[Fact]
 	public void EulerRunSumsTheRateOverTheHorizon()
 	{

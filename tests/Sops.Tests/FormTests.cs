@@ -141,4 +141,21 @@ public class GeneralFormTests
 		Assert.Equal("10", FormHelpers.Field<Label>(form, "lblCrossovers").Text);
 		Assert.True((bool)FormHelpers.Call(form, "ValidateSettings"));
 	}
+
+	[Fact]
+	public void EclecticDialogKeepsWholePercents()
+	{
+		EclicticOptimizerSettings settings = new EclicticOptimizerSettings();
+		settings.SamePart = 0.29;
+		Assert.Equal(29, FormHelpers.Field<NumericUpDown>(new EclicticSettingsForm(settings), "nudSame").Value);
+
+		settings.ExtPart = 0.3;
+		settings.BestvPart = 0.4;
+		EclicticSettingsForm form = new EclicticSettingsForm(settings);
+		NumericUpDown same = FormHelpers.Field<NumericUpDown>(form, "nudSame");
+		same.Text = "10";
+		FormHelpers.Call(form, "nudSame_Leave", same, EventArgs.Empty);
+		Assert.Equal("0", FormHelpers.Field<Label>(form, "lblCrossovers").Text);
+		Assert.True((bool)FormHelpers.Call(form, "ValidateSettings"));
+	}
 }

@@ -127,6 +127,7 @@ public class OptimizationPageTests
 		CSopsOptimizationClass o = Helpers.New("profit.mdl");
 		o.Optimizee.Criteria = Helpers.Criteria(o, "Profit");
 		o.SearchCount = 3;
+		o.SearchSeed = 3;
 		o.Optimizee.CustomPolicies.Cast<ISopsCustomPolicy>().Single().Parameters.Cast<ISopsCustomPolicyParameter>().Single().Sigma = 1;
 		MainForm main = FormHelpers.Open(o);
 		OptimizationForm page = FormHelpers.Page<OptimizationForm>(main);
@@ -149,9 +150,13 @@ public class OptimizationPageTests
 		Assert.Equal(items.Take(3).Select(i => i.Value).OrderByDescending(v => v), items.Take(3).Select(i => i.Value));
 		Assert.StartsWith("Average: 79.99", items[3].ToString());
 		Assert.Equal("&Optimize", FormHelpers.Field<Button>(page, "btnStartPause").Text);
+		ListView values = FormHelpers.Field<ListView>(page, "lvCustomPolicy");
+		CResultCustomPolicyParameter result = main.Project.Optimization.ResultCustomPolicies.Cast<CResultCustomPolicy>().Single()
+			.Parameters.Cast<CResultCustomPolicyParameter>().Single();
+		Assert.Same(items[0], searches.SelectedItem);
+		Assert.Equal(result.GetResultValue((uint)items[0].Index) + " " + result.Unit, values.Items[0].SubItems[1].Text);
 
 		searches.SelectedIndex = 3;
-		ListView values = FormHelpers.Field<ListView>(page, "lvCustomPolicy");
 		Assert.Equal("Sales.p", values.Items[0].Text);
 		Assert.StartsWith("3.99", values.Items[0].SubItems[1].Text);
 

@@ -442,6 +442,7 @@ namespace Sops
 				cbItems.Insert(insertIdx+1, new SearchListItem((int) searchIdx, value, Project.Optimization.CriteriaUnit));
 
 				cbSearch.SelectedIndex = 0;
+				DisplayPolicyResults();
 
 				m_SelectedSearches++;
 
