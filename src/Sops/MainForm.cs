@@ -122,6 +122,8 @@ namespace Sops
 		/// </summary>
 		bool SaveChangesIfWanted()
 		{
+			// Moving the focus makes the page take the value still being typed
+			tabPages.Focus();
 			if (m_Project == null || !m_Project.HasChanged)
 				return true;
 			switch (MessageBox.Show(this, Resource.GetString("MsgSaveChanges"), Application.ProductName,
@@ -138,6 +140,7 @@ namespace Sops
 
 		bool Save(bool askPath)
 		{
+			tabPages.Focus();
 			string path = m_Project.Path;
 			if (askPath || path == "")
 			{

@@ -81,6 +81,12 @@ public class MainFormTests
 		Assert.Equal("20", FormHelpers.Field<TextBox>(general, "tbTimeHorizon").Text);
 		Assert.Equal("Time hori&zon (week):", FormHelpers.Field<Label>(general, "lblTimeHorizon").Text);
 		Assert.Equal(42, FormHelpers.Field<NumericUpDown>(general, "nudSearchSeed").Value);
+		// Save takes the value still being typed
+		TextBox horizon = FormHelpers.Field<TextBox>(general, "tbTimeHorizon");
+		horizon.Focus();
+		horizon.Text = "25";
+		FormHelpers.Call(main, "miSave_Click", null, EventArgs.Empty);
+		Assert.Equal(25, new Project(o.Path, false).Optimization.Optimizee.TimeHorizon);
 		Assert.Equal(5, FormHelpers.Field<TreeView>(FormHelpers.Page<CriteriaForm>(main), "tvCandidates").Nodes.Count);
 		Assert.Equal(1, FormHelpers.Field<TreeView>(FormHelpers.Page<GridPoliciesForm>(main), "tvPolicies").Nodes.Count);
 
