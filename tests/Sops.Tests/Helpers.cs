@@ -53,7 +53,11 @@ static class Helpers
 		ManualResetEvent done = new ManualResetEvent(false);
 		SopsCompletedEventHandler handler = (s, c) => { if (s == o.SearchCount - 1) done.Set(); };
 		o.OnCompleted += handler;
+		// Without a context the events come in order on the run's thread, not on the thread pool
+		SynchronizationContext previous = SynchronizationContext.Current;
+		SynchronizationContext.SetSynchronizationContext(null);
 		o.Start();
+		SynchronizationContext.SetSynchronizationContext(previous);
 		done.WaitOne(60000);
 		o.OnCompleted -= handler;
 	}
