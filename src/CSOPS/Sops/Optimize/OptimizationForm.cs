@@ -300,6 +300,7 @@ namespace Sops
             AddSearchItem(searchIdx);
 			AddAggregatedSearchItems();
 			UpdateSelectedSearchesLabel();
+			DisplayPolicyResults();
 
 			if (searchIdx == 0)
 				gbResults.Show();
@@ -402,6 +403,7 @@ namespace Sops
 			}
 
 			UpdateSelectedSearchesLabel();
+			DisplayPolicyResults();
 		}
 
 		private void UpdatePolicyList()
@@ -442,7 +444,6 @@ namespace Sops
 				cbItems.Insert(insertIdx+1, new SearchListItem((int) searchIdx, value, Project.Optimization.CriteriaUnit));
 
 				cbSearch.SelectedIndex = 0;
-				DisplayPolicyResults();
 
 				m_SelectedSearches++;
 
