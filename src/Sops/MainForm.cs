@@ -36,7 +36,7 @@ namespace Sops
 			for (int i = 0; i < 5; i++)
 				ilCandidates.Images.Add(new Bitmap(16, 16));
 
-			// The pages are made once; ThetaGrid binds its cell model to the first editable grid
+			// The pages are made once
 			m_Pages = new PropertyForm[] { new GeneralForm(this), new CriteriaForm(this),
 				new AssumptionsForm(this), new GridPoliciesForm(this), new CustomPoliciesForm(this),
 				new OptimizationForm(this) };

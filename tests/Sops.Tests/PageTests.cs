@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Optimize;
@@ -53,8 +52,8 @@ public class PolicyPageTests
 	[Fact]
 	public void GridPointCountReformsTheGridAndInitializeFillsIt()
 	{
-		// ThetaGrid binds its static cell model to the first editable grid: make it this one
-		typeof(ThetaGrid).GetField("m_ValueCellModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		// Each grid edits its own policy, not that of a grid made before it
+		MainForm other = FormHelpers.Open(Helpers.New("stock.mdl"));
 		MainForm main = FormHelpers.Open(Helpers.New("stock.mdl"));
 		GridPoliciesForm page = FormHelpers.Page<GridPoliciesForm>(main);
 		EditableListView variables = FormHelpers.Field<EditableListView>(page, "lvVariables");
@@ -69,6 +68,7 @@ public class PolicyPageTests
 		Cell cell = grid[3, 2];
 		Assert.True(((SourceGrid.Models.EditorTextBox)cell.Model).Commit(cell, "7.5"));
 		Assert.Equal(7.5, policy.GetThetaValue(4));
+		Assert.Equal(0, other.Project.Optimization.Optimizee.GridPolicies.Cast<ISopsGridPolicy>().Single().GetThetaValue(4));
 
 		ArrayList init = new ArrayList();
 		FormHelpers.Call(page, "CalculateDeltaAlphas", policy, 0, 1u, init);

@@ -15,7 +15,7 @@ namespace Sops
 
 		// Visual properties for cells (and their cell models)
 		static CellVisualProperties	m_VPValue;
-		static ICellModel			m_ValueCellModel;
+		ICellModel					m_ValueCellModel;
 
 		static CellVisualProperties	m_VPElmRowHeader;
 		static CellVisualProperties	m_VPElmColHeader;
