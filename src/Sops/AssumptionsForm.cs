@@ -15,7 +15,7 @@ namespace Sops
 			{
 				this.Nodes.Clear();
 				uint nAC = optimizee.AssumptionCandidateCount;
-				for(int i=0;i<(long)nAC;i++)
+				for(int i=0;i<nAC;i++)
 				{
 					ISopsCandidate child = optimizee.GetAssumptionCandidate(i);
 					int imageIdx = CandidateImageList.ImageIdx(child);
@@ -38,7 +38,7 @@ namespace Sops
 			private void AddCandidates(TreeNode node, ISopsCandidate parent)
 			{
 				uint nAC = parent.ChildCount;
-				for(int i=0;i<(long)nAC;i++)
+				for(int i=0;i<nAC;i++)
 				{
 					ISopsCandidate child = parent.get_Child(i);
 					int imageIdx = CandidateImageList.ImageIdx(child);
@@ -117,8 +117,8 @@ namespace Sops
 		{
 			if(this.Project != null)
 			{
-				tvCandidates.Populate(((ISopsOptimization)Project.Optimization).Optimizee);
-				lvAssumptions.Populate(((ISopsOptimization)Project.Optimization).Optimizee.Assumptions,tvCandidates);
+				tvCandidates.Populate(Project.Optimization.Optimizee);
+				lvAssumptions.Populate(Project.Optimization.Optimizee.Assumptions,tvCandidates);
 			}
 		}
 
@@ -360,7 +360,7 @@ namespace Sops
 				}
 				if(!bFound)
 				{
-					ISopsAssumption assumption = ((ISopsOptimization)Project.Optimization).Optimizee.Assumptions.Add(node.Tag as CCandidate);
+					ISopsAssumption assumption = Project.Optimization.Optimizee.Assumptions.Add(node.Tag as CCandidate);
 					this.lvAssumptions.InsertAssumption(assumption,node);
 				}
 			}
@@ -730,8 +730,8 @@ namespace Sops
 				if(updateParameters)
 				{
 					int idx = item.Index;
-					uint paramItems = (uint)ParameterItemCount(item);
-					uint params_ = (uint)(assumption.ParameterCount>1?(int)assumption.ParameterCount:0);
+					uint paramItems = ParameterItemCount(item);
+					uint params_ = assumption.ParameterCount>1?assumption.ParameterCount:0;
 					if(paramItems != params_)
 					{
 						if(paramItems>params_)
@@ -752,7 +752,7 @@ namespace Sops
 					}
 					if(assumption.ParameterCount>1)
 					{
-						for(uint i=0;i<(uint)assumption.ParameterCount;i++)
+						for(uint i=0;i<assumption.ParameterCount;i++)
 						{
 							ListViewItem param = Items[idx+1+(int)i];
 							param.SubItems[0].Text = assumption.GetParameterName(i);

@@ -466,7 +466,7 @@ namespace Sops
           IPsPopupWndFactory factory = CreatePopupWindowFactory();
           PsPopupResultType result = factory.EditListViewSubItemText((int)Handle, 
             nextItem.Index, editColumnIndex, 
-            (IPsListViewPopupEditClient)this, editorType == EditorType.ReadOnlyEditBox, ref subItemText);
+            this, editorType == EditorType.ReadOnlyEditBox, ref subItemText);
 
           if (result != PsPopupResultType.ptpCanceled && editorType != EditorType.ReadOnlyEditBox)
           {
@@ -487,7 +487,7 @@ namespace Sops
           IPsPopupWndFactory factory = CreatePopupWindowFactory();
           PsPopupResultType result = factory.SelectListViewSubItemText((int)Handle, 
             nextItem.Index, editColumnIndex, 
-            (IPsListViewPopupComboClient)this, true, ref currentId, ref subItemText);
+            this, true, ref currentId, ref subItemText);
 
           if (result != PsPopupResultType.ptpCanceled && editorType != EditorType.ReadOnlyEditBox)
           {

@@ -68,7 +68,7 @@ namespace Sops
                 nudSearchCount.Value = optimization.SearchCount;
                 nudSearchSeed.Value = optimization.SearchSeed;
                 cbOptimizerType.SelectedIndex = (int)optimization.OptimizerType;
-                nudMaxIterationCount.Value = (decimal)optimization.MaxIterationCount;
+                nudMaxIterationCount.Value = optimization.MaxIterationCount;
 
                 // Simulation
                 nudSimulationCount.Value = optimizee.SimulationCount;

@@ -171,10 +171,10 @@ namespace Sops
 			ch = new CellHeader((var.FirstPointValue+elm*var.StepValue).ToString());
 			if (m_VPElmRowHeader == null) 
 			{
-				m_VPElmRowHeader = ((Cell)ch).VisualProperties;
+				m_VPElmRowHeader = ch.VisualProperties;
 				m_VPElmRowHeader.TextAlignment = ContentAlignment.MiddleRight;
 			}
-			((Cell)ch).VisualProperties = m_VPElmRowHeader;
+			ch.VisualProperties = m_VPElmRowHeader;
 			return ch;
 		}
 
@@ -184,17 +184,17 @@ namespace Sops
 			ch = new CellHeader("");
 			if (m_VPElmColHeader == null) 
 			{
-				m_VPElmColHeader = ((Cell)ch).VisualProperties;
+				m_VPElmColHeader = ch.VisualProperties;
 				m_VPElmColHeader.TextAlignment = ContentAlignment.TopCenter;
 			}
-			((Cell)ch).VisualProperties = m_VPElmColHeader;
+			ch.VisualProperties = m_VPElmColHeader;
 			return ch;
 		}
 		private CellHeader ElmColHeader(ISopsGridPolicyVariable var,
 										int elm)
 		{
 			CellHeader ch = ElmColHeader();
-			((Cell)ch).Value = (var.FirstPointValue+elm*var.StepValue).ToString();
+			ch.Value = (var.FirstPointValue+elm*var.StepValue).ToString();
 			return ch;
 		}
 
@@ -205,11 +205,11 @@ namespace Sops
 			CellHeader ch = new CellHeader(txt);
 			if (m_VPVarRowHeader == null) 
 			{
-				m_VPVarRowHeader = ((Cell)ch).VisualProperties;
+				m_VPVarRowHeader = ch.VisualProperties;
 				m_VPVarRowHeader.TextAlignment = ContentAlignment.MiddleRight;
 				m_VPVarRowHeader.BackColor = Color.FromKnownColor(System.Drawing.KnownColor.ControlDark);
 			}
-			((Cell)ch).VisualProperties = m_VPVarRowHeader;
+			ch.VisualProperties = m_VPVarRowHeader;
 			return ch;
 		}
 
@@ -220,11 +220,11 @@ namespace Sops
 			CellHeader ch = new CellHeader(txt);
 			if (m_VPVarColHeader == null) 
 			{
-				m_VPVarColHeader = ((Cell)ch).VisualProperties;
+				m_VPVarColHeader = ch.VisualProperties;
 				m_VPVarColHeader.TextAlignment = ContentAlignment.MiddleCenter;
 				m_VPVarColHeader.BackColor = Color.FromKnownColor(System.Drawing.KnownColor.ControlDark);
 			}
-			((Cell)ch).VisualProperties = m_VPVarColHeader;
+			ch.VisualProperties = m_VPVarColHeader;
 			return ch;
 		}
 
