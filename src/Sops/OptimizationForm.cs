@@ -462,12 +462,12 @@ namespace Sops
 				double stddev = Aggregation.StandardDeviation(cbItems, avgSrc, avg);
 
 				cbItems.Add(new SearchListItem(
-					-1,
+					(int)Aggregation.AggregationType.Average,
 					avg,
 					Project.Optimization.CriteriaUnit));
 
 				cbItems.Add(new SearchListItem(
-					-2,
+					(int)Aggregation.AggregationType.StandardDeviation,
 					stddev,
 					Project.Optimization.CriteriaDifferenceUnit));
 			}
@@ -514,7 +514,7 @@ namespace Sops
 								val = p.GetResultValue((uint) searchIdx);
 
 							ListViewItem lvItem = new ListViewItem(p.Name);
-							lvItem.SubItems.Add(val.ToString() + " " + (searchIdx < -1 ? p.DifferenceUnit : p.Unit));
+							lvItem.SubItems.Add(val.ToString() + " " + (searchIdx == (int)Aggregation.AggregationType.StandardDeviation ? p.DifferenceUnit : p.Unit));
 
 							lvCustomPolicy.Items.Add(lvItem);
 						}
