@@ -14,8 +14,8 @@ namespace Sops
 			public void Populate(ISopsOptimizee optimizee)
 			{
 				this.Nodes.Clear();
-				uint nAC = optimizee.AssumptionCandidateCount;
-				for(int i=0;i<nAC;i++)
+				uint count = optimizee.AssumptionCandidateCount;
+				for(int i=0;i<count;i++)
 				{
 					ISopsCandidate child = optimizee.GetAssumptionCandidate(i);
 					int imageIdx = CandidateImageList.ImageIdx(child);
@@ -37,8 +37,8 @@ namespace Sops
 			}
 			private void AddCandidates(TreeNode node, ISopsCandidate parent)
 			{
-				uint nAC = parent.ChildCount;
-				for(int i=0;i<nAC;i++)
+				uint count = parent.ChildCount;
+				for(int i=0;i<count;i++)
 				{
 					ISopsCandidate child = parent.get_Child(i);
 					int imageIdx = CandidateImageList.ImageIdx(child);
@@ -731,17 +731,17 @@ namespace Sops
 				{
 					int idx = item.Index;
 					uint paramItems = ParameterItemCount(item);
-					uint params_ = assumption.ParameterCount>1?assumption.ParameterCount:0;
-					if(paramItems != params_)
+					uint paramCount = assumption.ParameterCount>1?assumption.ParameterCount:0;
+					if(paramItems != paramCount)
 					{
-						if(paramItems>params_)
+						if(paramItems>paramCount)
 						{
-							for(uint i=0;i<(paramItems-params_);i++)
+							for(uint i=0;i<(paramItems-paramCount);i++)
 								this.Items.Remove(this.Items[idx+1]);
 						}
 						else
 						{
-							for(uint i=0;i<(params_-paramItems);i++)
+							for(uint i=0;i<(paramCount-paramItems);i++)
 							{
 								ListViewItem pitem = new ParameterItem("",item);
 								pitem.SubItems.Add("");
@@ -821,15 +821,15 @@ namespace Sops
 				return text;
 			}
 
-			public ListViewItem InsertAssumption(ISopsAssumption item, TreeNode candidateNode)
+			public ListViewItem InsertAssumption(ISopsAssumption assumption, TreeNode candidateNode)
 			{
 				int idx=0;
-				while(idx<Items.Count && (Items[idx] as ParameterItem!=null || Items[idx].Text.CompareTo(item.Name)<0 ))
+				while(idx<Items.Count && (Items[idx] as ParameterItem!=null || Items[idx].Text.CompareTo(assumption.Name)<0 ))
 					idx++;
 
-				AssumptionItem lvItem = new AssumptionItem(item.Name,item,candidateNode);
+				AssumptionItem lvItem = new AssumptionItem(assumption.Name,assumption,candidateNode);
 				lvItem.SubItems.AddRange(new string[]{ "","","" });
-				lvItem.Checked = item.Active;
+				lvItem.Checked = assumption.Active;
 				Items.Insert(idx,lvItem);
 				if(lvItem.CandidateNode!=null)
 					((AssumptionsCandidateTreeView)lvItem.CandidateNode.TreeView).SetEnabledLook(lvItem.CandidateNode,false);

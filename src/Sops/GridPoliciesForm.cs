@@ -381,7 +381,7 @@ namespace Sops
 			if (var.GridPointCount == 0)
 				return CalculateDeltaAlphas(policy, startDimIdx+1, mulTimes, ref initList);
 
-			uint expDimIdx = CalculateDeltaAlphas(policy, startDimIdx+1, mulTimes*var.GridPointCount, ref initList);
+			uint pointCount = CalculateDeltaAlphas(policy, startDimIdx+1, mulTimes*var.GridPointCount, ref initList);
 
 			double deltaSum = 0;
 			uint deltaCount = 0;
@@ -390,22 +390,22 @@ namespace Sops
 			{
 				for (uint j = 0; j < var.GridPointCount - 1; ++j)
 				{
-					for (uint k = 0; k < expDimIdx; ++k)
+					for (uint k = 0; k < pointCount; ++k)
 					{
-						deltaSum += policy.GetThetaValue((int)(idx + expDimIdx)) - policy.GetThetaValue((int)idx);
+						deltaSum += policy.GetThetaValue((int)(idx + pointCount)) - policy.GetThetaValue((int)idx);
 						deltaCount++;
 						++idx;
 					}
 				}
-				idx += expDimIdx;
+				idx += pointCount;
 			}
 
 			double deltaAlpha = deltaCount > 0 ? deltaSum / deltaCount : 0;
 
 			initList.Insert(0, new InitializeThetaGridForm.InitializationElement(var, deltaAlpha));
 
-			expDimIdx *= var.GridPointCount;
-			return expDimIdx;
+			pointCount *= var.GridPointCount;
+			return pointCount;
 		}
 
 		private int InitializeThetaGrid(int initIdx, ArrayList initList, int elmIdx, double elmValue)

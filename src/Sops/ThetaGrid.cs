@@ -73,8 +73,8 @@ namespace Sops
 			FixedCols = Cols - (int)innerCols;
 			FixedRows = Rows - (int)outerRows;
 
-			int curRow = 0;
-			int curCol = gridVarCount > 1 ? 1 : 0;
+			int curCol = 0;
+			int firstRow = gridVarCount > 1 ? 1 : 0;
 			int varIdx = 0;
 			uint stretch = 1;
 			foreach (ISopsGridPolicyVariable var in m_Source.Variables)
@@ -84,20 +84,20 @@ namespace Sops
 
 				if (varIdx < gridVarCount-1 || gridVarCount == 1)
 				{
-					int c = curCol;
-					this[c++, curRow] = VarColHeader(var);
+					int row = firstRow;
+					this[row++, curCol] = VarColHeader(var);
 					int blocks = (int)(outerRows/stretch/var.GridPointCount);
 					for (int j=0; j<stretch; j++)
 					{
 						for (int i=0; i<var.GridPointCount; i++)
 						{
-							this[c, curRow] = ElmRowHeader(var, i);
-							((CellHeader)this[c, curRow]).RowSpan = blocks;
-							c += blocks;
+							this[row, curCol] = ElmRowHeader(var, i);
+							((CellHeader)this[row, curCol]).RowSpan = blocks;
+							row += blocks;
 						}
 					}
 					stretch *= var.GridPointCount;
-					curRow++;
+					curCol++;
 				}
 				else	// Last variable => column header
 				{
