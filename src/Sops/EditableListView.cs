@@ -205,7 +205,6 @@ namespace Sops
         int columnIdx = 0;
         ListViewItem item = FocusedItem;
 
-        SubItemEditorType(item, columnIdx);
         while (columnIdx < item.SubItems.Count && SubItemEditorType(item, columnIdx) 
           <= EditorType.ReadOnlyEditBox)
           columnIdx++;

@@ -132,7 +132,7 @@ namespace Sops
 		{
 			try
 			{   // try to parse the double value
-				double alpha = double.Parse(e.Text);
+				double.Parse(e.Text);
 			}
 			catch (Exception ex)
 			{

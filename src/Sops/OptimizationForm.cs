@@ -611,8 +611,6 @@ namespace Sops
 
 			if (PauseSucceeded)
 			{
-				Project.Optimization.Pause();
-
 				m_OptimizationStatus = OptimizationStatus.Paused;
 
 				btnStartPause.Text = "&" + Resource.GetString("Resume");
