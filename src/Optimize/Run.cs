@@ -111,10 +111,12 @@ namespace Optimize
 					double[] best = x;
 					double criterion = fx;
 					uint calcCount = m_CalcCount;
-					m_Busy = k + 1 < m_SearchCount;
+					bool last = k + 1 == m_SearchCount;
 					Raise(delegate
 					{
 						StoreResult(best, criterion);
+						if (last)
+							m_Busy = false;
 						if (OnCompleted != null)
 							OnCompleted(searchIdx, calcCount);
 					});

@@ -105,7 +105,7 @@ public class PolicyPageTests
 
 public class OptimizationPageTests
 {
-	class QueueContext : SynchronizationContext
+	internal class QueueContext : SynchronizationContext
 	{
 		Queue m_Posted = Queue.Synchronized(new Queue());
 

@@ -43,6 +43,25 @@ public class RunTests
 	}
 
 	[Fact]
+	public void RunIsBusyUntilItsLastResultIsStored()
+	{
+		CSopsOptimizationClass o = ProfitProject(SopsOptimizerType.GradientMethod);
+		o.SearchCount = 1;
+		OptimizationPageTests.QueueContext context = new OptimizationPageTests.QueueContext();
+		SynchronizationContext previous = SynchronizationContext.Current;
+		SynchronizationContext.SetSynchronizationContext(context);
+		o.Start();
+		SynchronizationContext.SetSynchronizationContext(previous);
+		((Thread)typeof(CSopsOptimizationClass).GetField("m_Thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o)).Join();
+		// The last result still waits in the context: a new run would clear the lists before it is stored
+		Assert.Throws<InvalidOperationException>(() => o.Start());
+		context.RunPosted();
+		Assert.Equal(1u, o.CompletedSearchCount);
+		Helpers.RunToEnd(o);
+		Assert.Equal(1u, o.CompletedSearchCount);
+	}
+
+	[Fact]
 	public void GridPolicyIsOptimizedWithinItsLimits()
 	{
 		// Selling more than demand only costs: the best order rate follows demand, under the limit
