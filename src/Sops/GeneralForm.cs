@@ -576,6 +576,7 @@ namespace Sops
             {
                 defaultSetting.CopyFrom(setting);
             }
+            eclicticSettingsForm.Dispose();
         }
 
         private void cbOptimizerType_SelectedIndexChanged(object sender, EventArgs e)

@@ -178,6 +178,7 @@ namespace Sops
 				InitializeThetaGrid(0, form.InitList, 0, form.UpperLeftValue);
 				gridTheta.SetupGrid();
 			}
+			form.Dispose();
 		}
 
 		#endregion General event handlers

@@ -43,6 +43,24 @@ static class FormHelpers
 		Application.DoEvents();
 		return main;
 	}
+
+	/// <summary>Runs open, which shows a dialog of type T; a timer on this thread closes it with its button.</summary>
+	public static T CloseDialog<T>(Action open, string button) where T : Form
+	{
+		T dialog = null;
+		Timer timer = new Timer();
+		timer.Interval = 100;
+		timer.Tick += delegate
+		{
+			dialog = Application.OpenForms.OfType<T>().FirstOrDefault() ?? dialog;
+			if (dialog != null && dialog.Visible)
+				Field<Button>(dialog, button).PerformClick();
+		};
+		timer.Start();
+		open();
+		timer.Stop();
+		return dialog;
+	}
 }
 
 public class MainFormTests
@@ -127,6 +145,8 @@ public class GeneralFormTests
 		Assert.Equal(SopsRandomNumberGeneratorType.LHC, z.RandomType);
 		FormHelpers.Field<ComboBox>(general, "cbOptimizerType").SelectedIndex = 1;
 		Assert.Equal(SopsOptimizerType.Eclectic, main.Project.Optimization.OptimizerType);
+		// The settings dialog is released when it closes
+		Assert.True(FormHelpers.CloseDialog<EclicticSettingsForm>(() => FormHelpers.Call(general, "pbOptimizerSettings_Click", null, EventArgs.Empty), "btnCancel").IsDisposed);
 	}
 
 	[Fact]

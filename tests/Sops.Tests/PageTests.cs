@@ -82,6 +82,10 @@ public class PolicyPageTests
 		init.Clear();
 		FormHelpers.Call(page, "CalculateDeltaAlphas", policy, 0, 1u, init);
 		Assert.Equal(new[] { 10.0, 1.0 }, init.Cast<InitializeThetaGridForm.InitializationElement>().Select(e => e.DeltaAlpha));
+
+		// The Initialize button's dialog starts from the grid as it is, and is released when it closes
+		Assert.True(FormHelpers.CloseDialog<InitializeThetaGridForm>(() => FormHelpers.Call(page, "btnInitialize_Click", null, EventArgs.Empty), "btnOK").IsDisposed);
+		Assert.Equal(new double[] { 5, 6, 7, 15, 16, 17, 25, 26, 27 }, Enumerable.Range(0, 9).Select(policy.GetThetaValue));
 	}
 
 	[Fact]
