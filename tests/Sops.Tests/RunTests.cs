@@ -52,7 +52,7 @@ public class RunTests
 		SynchronizationContext.SetSynchronizationContext(context);
 		o.Start();
 		SynchronizationContext.SetSynchronizationContext(previous);
-		((Thread)typeof(CSopsOptimizationClass).GetField("m_Thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o)).Join();
+		FormHelpers.Field<Thread>(o, "m_Thread").Join();
 		// The last result still waits in the context: a new run would clear the lists before it is stored
 		Assert.Throws<InvalidOperationException>(() => o.Start());
 		context.RunPosted();
